@@ -803,9 +803,9 @@ namespace Zalbevan.AfterEffectsPlugin
             {
                 var panelInfo = "";
 
-                // Once a non-empty list exists it is returned unchanged. If the panel was not yet
-                // confirmed installed, the application is probed once more only to update the
-                // flag, and the old list is still returned.
+                // Once a non-empty list exists it is returned unchanged while the panel is
+                // confirmed installed. Otherwise the application is probed once more; when it
+                // answers, the list is built from that answer, else the old list is returned.
                 if (this.panelCommands != null && this.panelCommands.Length != 0)
                 {
                     if (this.isPanelInstalled)
@@ -816,7 +816,10 @@ namespace Zalbevan.AfterEffectsPlugin
 
                     panelInfo = this.GetPanelInfo();
                     this.isPanelInstalled = !String.IsNullOrEmpty(panelInfo);
-                    return this.panelCommands;
+                    if (!this.isPanelInstalled)
+                    {
+                        return this.panelCommands;
+                    }
                 }
 
                 if (!this.isPanelInstalled)

@@ -221,10 +221,10 @@ namespace Zalbevan.AfterEffectsPlugin
                 return null;
             }
 
-            for (var index = 1; index < regex.Groups.Count; index++)
+            for (var index = 3; index < regex.Groups.Count; index++)
             {
-                // Group 1 holds the whole match, so the loop normally returns on its first pass
-                // and later groups are reached only when it is empty.
+                // Group 3 holds the key list inside the parentheses and group 4 a lone character;
+                // groups 1 and 2 would keep the parentheses, so the loop starts at 3.
                 var test = regex.Groups[index].Value;
 
                 if (test.Length == 0)
@@ -322,7 +322,7 @@ namespace Zalbevan.AfterEffectsPlugin
                 return null;
             }
 
-            for (var index = 1; index < regex.Groups.Count; index++)
+            for (var index = 3; index < regex.Groups.Count; index++)
             {
                 var test = regex.Groups[index].Value;
 
