@@ -27,7 +27,9 @@ namespace Zalbevan.AfterEffectsPlugin.Tests
             this.Root = Directory.CreateTempSubdirectory("aeplugin").FullName;
             this.Home = Path.Combine(this.Root, "home");
             this.Version = Path.Combine(this.Root, "apps", "Adobe After Effects 2024");
-            Directory.CreateDirectory(this.Home);
+            // On this platform the user's personal folder is HOME/Documents.
+            this.Documents = Path.Combine(this.Home, "Documents");
+            Directory.CreateDirectory(this.Documents);
             Directory.CreateDirectory(this.Version);
             Environment.SetEnvironmentVariable("HOME", this.Home);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
@@ -44,10 +46,19 @@ namespace Zalbevan.AfterEffectsPlugin.Tests
 
         public String Version { get; }
 
+        public String Documents { get; }
+
         public String DataDirectory { get; }
 
         /// <summary>What the plug-in and the host stand-in printed and traced so far.</summary>
         public String Output => this.output.ToString();
+
+        public static AfterEffectsPlugin LoadPlugin()
+        {
+            var plugin = new AfterEffectsPlugin();
+            plugin.Load();
+            return plugin;
+        }
 
         public String AgentPortFile => Path.Combine(this.DataDirectory, "After_Effects_Agent_Port");
 
