@@ -985,9 +985,9 @@ namespace Zalbevan.AfterEffectsPlugin
                     catch (Exception e)
                     {
                         Tracer.Trace($"{verb} Panel on [{panelDir}] failed", e);
-                        // success is always false here, because a thrown action never assigned it
-                        // and a false action already returned.
-                        return success;
+                        // success may still hold an earlier directory's result, so a thrown action
+                        // returns false itself.
+                        return false;
                     }
                 }
                 Tracer.Trace($"{verb} Panel done");

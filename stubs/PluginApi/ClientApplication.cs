@@ -43,19 +43,16 @@ namespace Zalbevan
             {
                 using (process)
                 {
-                    String path;
+                    // A process that ends or denies access while it is looked at is not the client.
                     try
                     {
-                        path = process.MainModule?.FileName ?? "";
+                        if (this.IsProcessNameSupported(process.ProcessName, process.MainModule?.FileName ?? ""))
+                        {
+                            return true;
+                        }
                     }
                     catch (Exception)
                     {
-                        path = "";
-                    }
-
-                    if (this.IsProcessNameSupported(process.ProcessName, path))
-                    {
-                        return true;
                     }
                 }
             }
@@ -85,7 +82,15 @@ namespace Zalbevan
 
             this.wasRunning = running;
             this.isActive = false;
-            (running ? this.ApplicationStarted : this.ApplicationStopped)?.Invoke(this, new ClientApplicationChangedEventArgs());
+            try
+            {
+                (running ? this.ApplicationStarted : this.ApplicationStopped)?.Invoke(this, new ClientApplicationChangedEventArgs());
+            }
+            catch (Exception ex)
+            {
+                // As the host does, a plug-in's failing handler is traced and the host goes on.
+                Tracer.Error("ClientApplication.Poll: a plug-in's handler failed", ex);
+            }
         }
     }
 
