@@ -12,8 +12,8 @@ namespace Zalbevan.AfterEffectsPlugin
 
         public const Int32 MuteUnmuteDoubleKeyPressThrottleMs = 500;
 
-        // Every message on the link ends with the command delimiter; the lower-case form is
-        // replaced too, since the service does not tell the two apart.
+        // Every message on the link ends with the command delimiter; in payloads it is replaced,
+        // and so is its lower-case form.
         public const String CommandDelimiter = "#EOM#";
 
         public const String InvalidCommandDelimiter = "#eom#";
