@@ -23,8 +23,6 @@ namespace Zalbevan.AfterEffectsPlugin
 
         private TcpClient tcpClient;
 
-        private NetworkStream stream;
-
         public event EventHandler Connected;
 
         public event EventHandler Disconnected;
@@ -50,7 +48,6 @@ namespace Zalbevan.AfterEffectsPlugin
                     var client = new TcpClient();
                     client.Connect(IPAddress.Loopback, port);
                     this.tcpClient = client;
-                    this.stream = client.GetStream();
                     Helpers.StartNewTask(() => this.Receive(client), TaskCreationOptions.LongRunning);
                 }
                 catch (Exception ex)
@@ -73,7 +70,6 @@ namespace Zalbevan.AfterEffectsPlugin
             {
                 this.tcpClient?.Close();
                 this.tcpClient = null;
-                this.stream = null;
             }
         }
 
@@ -81,7 +77,7 @@ namespace Zalbevan.AfterEffectsPlugin
         {
             lock (this.syncRoot)
             {
-                if (this.stream == null)
+                if (this.tcpClient == null)
                 {
                     Tracer.Warning($"{nameof(this.Send)} - Not connected, message dropped");
                     return;
@@ -90,7 +86,7 @@ namespace Zalbevan.AfterEffectsPlugin
                 try
                 {
                     var bytes = Encoding.UTF8.GetBytes(message + AfterEffectsConstants.CommandDelimiter);
-                    this.stream.Write(bytes, 0, bytes.Length);
+                    this.tcpClient.GetStream().Write(bytes, 0, bytes.Length);
                 }
                 catch (Exception ex)
                 {
@@ -151,7 +147,6 @@ namespace Zalbevan.AfterEffectsPlugin
 
                 this.tcpClient.Close();
                 this.tcpClient = null;
-                this.stream = null;
             }
 
             Tracer.Warning($"{nameof(this.Receive)} - Link to After Effects lost");

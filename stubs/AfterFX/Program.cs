@@ -59,8 +59,6 @@ while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
     }
 }
 
-File.Delete(communicationFile);
-
 void Serve(TcpClient client)
 {
     var buffer = new Byte[4096];
