@@ -90,7 +90,21 @@ namespace Zalbevan.AfterEffectsPlugin.Tests
 
             Console.SetOut(this.originalOut);
             Console.SetError(this.originalError);
-            Directory.Delete(this.Root, true);
+
+            // Plug-ins of earlier tests still poll and may create their data folder under this HOME
+            // while it is removed.
+            for (var attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    Directory.Delete(this.Root, true);
+                    return;
+                }
+                catch (IOException) when (attempt < 5)
+                {
+                    Thread.Sleep(200);
+                }
+            }
         }
     }
 
