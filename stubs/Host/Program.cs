@@ -67,6 +67,7 @@ while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
 }
 
 plugin.Unload();
+plugin.ClientApplication.Dispose();
 
 WheelToolCamera StartedWheelTool()
 {

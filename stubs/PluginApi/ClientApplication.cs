@@ -14,7 +14,7 @@ namespace Zalbevan
     {
     }
 
-    public abstract class ClientApplication
+    public abstract class ClientApplication : IDisposable
     {
         private const Int32 PollIntervalMs = 1000;
 
@@ -69,6 +69,11 @@ namespace Zalbevan
         }
 
         public void SendKeyboardShortcut(KeyboardShortcut keyboardShortcut) => Console.WriteLine($"keys: {keyboardShortcut}");
+
+        /// <summary>
+        /// The host stops watching the application when it lets the plug-in go.
+        /// </summary>
+        public void Dispose() => this.pollTimer.Dispose();
 
         protected virtual Boolean IsProcessNameSupported(String processName, String processFilePath) => false;
 

@@ -46,8 +46,6 @@ namespace Zalbevan.AfterEffectsPlugin.Tests
             using (var environment = new TestEnvironment())
             {
                 environment.StartAfterFx();
-                // Plug-ins loaded by earlier tests see the start within a poll and report their own status.
-                System.Threading.Thread.Sleep(1500);
                 TestEnvironment.LoadPlugin().Unload();
                 Assert.Contains("status: Error " + AfterEffectsConstants.Plugin.PanelInstallationError + " " + AfterEffectsConstants.Plugin.SupportUrl, environment.Output);
 

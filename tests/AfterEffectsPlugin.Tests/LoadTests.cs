@@ -12,8 +12,7 @@ namespace Zalbevan.AfterEffectsPlugin.Tests
         {
             using (var environment = new TestEnvironment())
             {
-                var plugin = new AfterEffectsPlugin();
-                plugin.Load();
+                var plugin = TestEnvironment.LoadPlugin();
                 Assert.Contains("status: Normal", environment.Output);
 
                 System.IO.File.WriteAllText(environment.AgentPortFile, "1");
@@ -27,8 +26,7 @@ namespace Zalbevan.AfterEffectsPlugin.Tests
         {
             using (var environment = new TestEnvironment())
             {
-                var plugin = new AfterEffectsPlugin();
-                plugin.Load();
+                var plugin = TestEnvironment.LoadPlugin();
 
                 var views = plugin.GetActionParameterValues(AfterEffectsConstants.Adjustment.View);
                 Assert.Equal(10, views.Length);

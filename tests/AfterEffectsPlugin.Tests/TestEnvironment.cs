@@ -20,6 +20,8 @@ namespace Zalbevan.AfterEffectsPlugin.Tests
         private readonly TextWriter originalOut = Console.Out;
         private readonly TextWriter originalError = Console.Error;
         private readonly StringWriter output = new StringWriter();
+        private static readonly List<AfterEffectsPlugin> Plugins = new List<AfterEffectsPlugin>();
+
         private readonly List<AfterFx> processes = new List<AfterFx>();
 
         public TestEnvironment()
@@ -56,6 +58,7 @@ namespace Zalbevan.AfterEffectsPlugin.Tests
         public static AfterEffectsPlugin LoadPlugin()
         {
             var plugin = new AfterEffectsPlugin();
+            Plugins.Add(plugin);
             plugin.Load();
             return plugin;
         }
@@ -83,6 +86,9 @@ namespace Zalbevan.AfterEffectsPlugin.Tests
 
         public void Dispose()
         {
+            // As the host lets each plug-in go, so that none reacts to a later test's After Effects.
+            Plugins.ForEach(plugin => plugin.ClientApplication.Dispose());
+            Plugins.Clear();
             foreach (var process in this.processes)
             {
                 process.Stop();
@@ -91,8 +97,7 @@ namespace Zalbevan.AfterEffectsPlugin.Tests
             Console.SetOut(this.originalOut);
             Console.SetError(this.originalError);
 
-            // Plug-ins of earlier tests still poll and may create their data folder under this HOME
-            // while it is removed.
+            // A poll already under way may create the plug-in data folder while it is removed.
             for (var attempt = 1; ; attempt++)
             {
                 try
