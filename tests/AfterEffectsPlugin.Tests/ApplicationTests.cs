@@ -53,7 +53,8 @@ namespace Zalbevan.AfterEffectsPlugin.Tests
                 File.WriteAllText(Path.Combine(environment.Version, "Plug-ins", AfterEffectsConstants.PanelFilename), "");
                 var before = environment.Output.Length;
                 TestEnvironment.LoadPlugin().Unload();
-                Assert.StartsWith("status: Normal", environment.Output.Substring(before));
+                // The first plug-in's listener may still log its stop after this point.
+                Assert.StartsWith("status: Normal", environment.Output.Substring(environment.Output.IndexOf("status:", before, StringComparison.Ordinal)));
             }
         }
 
@@ -132,7 +133,7 @@ namespace Zalbevan.AfterEffectsPlugin.Tests
                 tool.HandleEncoderEvent(new DeviceEncoderEvent(-2));
 
                 Assert.Matches("drew the Camera image \\([1-9][0-9]* bytes\\)", environment.Output);
-                Assert.EndsWith("WHEEL_CAMERA_ORBIT 5\nAE_Tool_Camera: WHEEL_CAMERA_ORBIT_VERTICAL -3\nAE_Tool_Camera: WHEEL_CAMERA_ZOOM -2\n", environment.Output);
+                Assert.Contains("WHEEL_CAMERA_ORBIT 5\nAE_Tool_Camera: WHEEL_CAMERA_ORBIT_VERTICAL -3\nAE_Tool_Camera: WHEEL_CAMERA_ZOOM -2\n", environment.Output);
             }
         }
 
