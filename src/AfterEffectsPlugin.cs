@@ -50,6 +50,8 @@ namespace Zalbevan.AfterEffectsPlugin
 
         private readonly Object syncIsPanelInstalled = new Object();
 
+        private readonly Object syncPresetCommands = new Object();
+
         private Boolean isPanelInstalled = false;
 
         private PluginActionParameter[] compositionCommands = null;
@@ -655,35 +657,40 @@ namespace Zalbevan.AfterEffectsPlugin
 
         private PluginActionParameter[] GetPresetCommands()
         {
-            if (this.presetCommands != null)
+            // The lock serialises the background refresh started on connect with calls from the
+            // host, so jsxParameters and presetCommands are built by one scan at a time.
+            lock (this.syncPresetCommands)
             {
+                if (this.presetCommands != null)
+                {
+                    return this.presetCommands;
+                }
+
+                Tracer.Trace("Loading presets");
+
+                var pluginActionParameters = new List<PluginActionParameter>();
+                // The key-to-directory map is rebuilt on every scan, because BuildShortcutsDictionary
+                // uses Dictionary.Add and would throw on a duplicate key.
+                this.jsxParameters.Clear();
+
+                this.BuildShortcutsDictionary(
+                    Path.Combine(AfterEffectsHelpers.GetApplicationRootDirectory(this.AdobeClientApplication.LatestInstalledVersion), AfterEffectsConstants.PresetsDirectory),
+                    AfterEffectsConstants.PresetsDirectory,
+                    AfterEffectsConstants.ApplicationPresetsKey,
+                    pluginActionParameters);
+                this.BuildShortcutsDictionary(
+                    Path.Combine(AfterEffectsHelpers.GetUserDirectory(this.AdobeClientApplication.LatestInstalledVersion), AfterEffectsConstants.UserPresetsDirectory),
+                    AfterEffectsConstants.UserPresetsDirectory,
+                    AfterEffectsConstants.UserPresetsKey,
+                    pluginActionParameters);
+
+                // Application presets are scanned first and user presets second, but the final order
+                // comes only from this sort.
+                this.presetCommands = pluginActionParameters.OrderBy(x => x.GroupName + "_" + x.DisplayName).ToArray();
+                Tracer.Trace($"{this.presetCommands.Length} preset commands available");
+
                 return this.presetCommands;
             }
-
-            Tracer.Trace("Loading presets");
-
-            var pluginActionParameters = new List<PluginActionParameter>();
-            // The key-to-directory map is rebuilt on every scan, because BuildShortcutsDictionary
-            // uses Dictionary.Add and would throw on a duplicate key.
-            this.jsxParameters.Clear();
-
-            this.BuildShortcutsDictionary(
-                Path.Combine(AfterEffectsHelpers.GetApplicationRootDirectory(this.AdobeClientApplication.LatestInstalledVersion), AfterEffectsConstants.PresetsDirectory),
-                AfterEffectsConstants.PresetsDirectory,
-                AfterEffectsConstants.ApplicationPresetsKey,
-                pluginActionParameters);
-            this.BuildShortcutsDictionary(
-                Path.Combine(AfterEffectsHelpers.GetUserDirectory(this.AdobeClientApplication.LatestInstalledVersion), AfterEffectsConstants.UserPresetsDirectory),
-                AfterEffectsConstants.UserPresetsDirectory,
-                AfterEffectsConstants.UserPresetsKey,
-                pluginActionParameters);
-
-            // Application presets are scanned first and user presets second, but the final order
-            // comes only from this sort.
-            this.presetCommands = pluginActionParameters.OrderBy(x => x.GroupName + "_" + x.DisplayName).ToArray();
-            Tracer.Trace($"{this.presetCommands.Length} preset commands available");
-
-            return this.presetCommands;
         }
 
         private void ApplyPreset(String presetPath)
@@ -694,10 +701,13 @@ namespace Zalbevan.AfterEffectsPlugin
             if (!String.IsNullOrEmpty(command))
             {
                 // If presets have not been listed since startup, jsxParameters is empty, so the
-                // key in the path is left in place.
-                foreach (var jsxParameter in this.jsxParameters)
+                // key in the path is left in place. A scan under way is waited for.
+                lock (this.syncPresetCommands)
                 {
-                    presetPath = presetPath.Replace(jsxParameter.Key, jsxParameter.Value);
+                    foreach (var jsxParameter in this.jsxParameters)
+                    {
+                        presetPath = presetPath.Replace(jsxParameter.Key, jsxParameter.Value);
+                    }
                 }
 
                 if (Helpers.IsWindows())

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 
 using Xunit;
 
@@ -110,9 +111,15 @@ namespace Zalbevan.AfterEffectsPlugin.Tests
                     File.WriteAllText(file, "");
                 }
 
+                // Folders enough that the scan started on connect is still under way when the list is asked for.
+                for (var i = 0; i < 2000; i++)
+                {
+                    Directory.CreateDirectory(Path.Combine(applicationPresets, "Empty", i.ToString()));
+                }
+
                 var afterFx = environment.StartAfterFx();
                 var plugin = TestEnvironment.LoadPlugin();
-                TestEnvironment.WaitFor(() => afterFx.Output.Contains("received language"), "the link");
+                Assert.True(SpinWait.SpinUntil(() => environment.Output.Contains("Loading presets"), 8000));
                 var presets = plugin.GetActionParameterValues(AfterEffectsConstants.Adjustment.Preset);
 
                 Assert.Equal(new[] { ("Blur", "Presets###Text"), ("Fade In", "Presets###Text/Fades"), ("Bounce", "User Presets###Mine") }, presets.Select(preset => (preset.DisplayName, preset.GroupName)));

@@ -20,6 +20,7 @@ namespace Zalbevan.AfterEffectsPlugin.Tests
         private readonly TextWriter originalOut = Console.Out;
         private readonly TextWriter originalError = Console.Error;
         private readonly StringWriter output = new StringWriter();
+        private readonly TextWriter writer;
         private static readonly List<AfterEffectsPlugin> Plugins = new List<AfterEffectsPlugin>();
 
         private readonly List<AfterFx> processes = new List<AfterFx>();
@@ -37,9 +38,9 @@ namespace Zalbevan.AfterEffectsPlugin.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
             Environment.SetEnvironmentVariable("ADOBE_APPLICATIONS", Path.Combine(this.Root, "apps"));
             this.DataDirectory = Path.Combine(this.Home, ".local", "share", "Zalbevan", "PluginData", "AfterEffects");
-            var writer = TextWriter.Synchronized(this.output);
-            Console.SetOut(writer);
-            Console.SetError(writer);
+            this.writer = TextWriter.Synchronized(this.output);
+            Console.SetOut(this.writer);
+            Console.SetError(this.writer);
         }
 
         public String Root { get; }
@@ -52,8 +53,18 @@ namespace Zalbevan.AfterEffectsPlugin.Tests
 
         public String DataDirectory { get; }
 
-        /// <summary>What the plug-in and the host stand-in printed and traced so far.</summary>
-        public String Output => this.output.ToString();
+        /// <summary>What the plug-in and the host stand-in printed and traced so far, read under the lock
+        /// the synchronized writer takes, as other threads write it.</summary>
+        public String Output
+        {
+            get
+            {
+                lock (this.writer)
+                {
+                    return this.output.ToString();
+                }
+            }
+        }
 
         public static AfterEffectsPlugin LoadPlugin()
         {
