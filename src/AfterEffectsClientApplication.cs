@@ -57,11 +57,10 @@ namespace Zalbevan.AfterEffectsPlugin
         // UXP plugin data directory - The directory for the connector daemon will be opened here
         public static String GetSettingsDirectory()
         {
-            // The Windows path uses the machine-wide common data folder while the other path sits
-            // under the user's personal folder, so different accounts on Windows share one storage
-            // root.
+            // Both paths sit in the user's own folders: the roaming application data folder on
+            // Windows, the personal folder elsewhere.
             var root = (Helpers.IsWindows())
-                ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Adobe", "UXP/PluginsStorage/PHSP/6")
+                ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Adobe", "UXP/PluginsStorage/PHSP/6")
                 : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Library", "Application Support", "Adobe", "UXP/PluginsStorage/PHSP/6");
 
             if (!Directory.Exists(root))
