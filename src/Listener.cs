@@ -129,6 +129,7 @@ namespace Zalbevan.AfterEffectsPlugin
             {
                 if (this._tcpListener != null)
                 {
+                    this._stream?.Dispose();
                     this._tcpListener.Stop();
                     this._tcpListener = null;
                     Tracer.Trace($"{nameof(this.StopListening)} - Connection stopped");
@@ -162,9 +163,11 @@ namespace Zalbevan.AfterEffectsPlugin
                     var tcpClient = this._tcpListener.AcceptTcpClient();
 
                     // Start reading for messages
+                    this._stream?.Dispose();
                     this._stream = tcpClient.GetStream();
                     // Each new connection replaces the shared stream, so only the most recent
-                    // client keeps being read.
+                    // client keeps being read; the earlier client's stream, which owns its
+                    // socket, is closed.
                     this.Read();
 
                     Tracer.Trace($"{nameof(this.Receive)} | Connection accepted");
