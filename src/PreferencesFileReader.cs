@@ -46,26 +46,28 @@ namespace Zalbevan.AfterEffectsPlugin
             add
             {
                 EventHandler<NewGroupEventArgs> handler;
+                EventHandler<NewGroupEventArgs> prior;
                 EventHandler<NewGroupEventArgs> _NewGroupCoalesceHelper = this._NewGroup;
                 do
                 {
-                    handler = _NewGroupCoalesceHelper;
-                    handler = (EventHandler<NewGroupEventArgs>)Delegate.Combine(handler, value);
-                    _NewGroupCoalesceHelper = System.Threading.Interlocked.CompareExchange(ref this._NewGroup, handler, _NewGroupCoalesceHelper);
+                    prior = _NewGroupCoalesceHelper;
+                    handler = (EventHandler<NewGroupEventArgs>)Delegate.Combine(prior, value);
+                    _NewGroupCoalesceHelper = System.Threading.Interlocked.CompareExchange(ref this._NewGroup, handler, prior);
                 }
-                while (_NewGroupCoalesceHelper != handler);
+                while ((object)_NewGroupCoalesceHelper != (object)prior);
             }
             remove
             {
                 EventHandler<NewGroupEventArgs> handler;
+                EventHandler<NewGroupEventArgs> prior;
                 EventHandler<NewGroupEventArgs> _NewGroupCoalesceHelper = this._NewGroup;
                 do
                 {
-                    handler = _NewGroupCoalesceHelper;
-                    handler = (EventHandler<NewGroupEventArgs>)Delegate.Remove(handler, value);
-                    _NewGroupCoalesceHelper = System.Threading.Interlocked.CompareExchange(ref this._NewGroup, handler, _NewGroupCoalesceHelper);
+                    prior = _NewGroupCoalesceHelper;
+                    handler = (EventHandler<NewGroupEventArgs>)Delegate.Remove(prior, value);
+                    _NewGroupCoalesceHelper = System.Threading.Interlocked.CompareExchange(ref this._NewGroup, handler, prior);
                 }
-                while (_NewGroupCoalesceHelper != handler);
+                while ((object)_NewGroupCoalesceHelper != (object)prior);
             }
         }
 
@@ -74,26 +76,28 @@ namespace Zalbevan.AfterEffectsPlugin
             add
             {
                 EventHandler<NewEntryEventArgs> handler;
+                EventHandler<NewEntryEventArgs> prior;
                 EventHandler<NewEntryEventArgs> _NewEntryCoalesceHelper = this._NewEntry;
                 do
                 {
-                    handler = _NewEntryCoalesceHelper;
-                    handler = (EventHandler<NewEntryEventArgs>)Delegate.Combine(handler, value);
-                    _NewEntryCoalesceHelper = System.Threading.Interlocked.CompareExchange(ref this._NewEntry, handler, _NewEntryCoalesceHelper);
+                    prior = _NewEntryCoalesceHelper;
+                    handler = (EventHandler<NewEntryEventArgs>)Delegate.Combine(prior, value);
+                    _NewEntryCoalesceHelper = System.Threading.Interlocked.CompareExchange(ref this._NewEntry, handler, prior);
                 }
-                while (_NewEntryCoalesceHelper != handler);
+                while ((object)_NewEntryCoalesceHelper != (object)prior);
             }
             remove
             {
                 EventHandler<NewEntryEventArgs> handler;
+                EventHandler<NewEntryEventArgs> prior;
                 EventHandler<NewEntryEventArgs> _NewEntryCoalesceHelper = this._NewEntry;
                 do
                 {
-                    handler = _NewEntryCoalesceHelper;
-                    handler = (EventHandler<NewEntryEventArgs>)Delegate.Remove(handler, value);
-                    _NewEntryCoalesceHelper = System.Threading.Interlocked.CompareExchange(ref this._NewEntry, handler, _NewEntryCoalesceHelper);
+                    prior = _NewEntryCoalesceHelper;
+                    handler = (EventHandler<NewEntryEventArgs>)Delegate.Remove(prior, value);
+                    _NewEntryCoalesceHelper = System.Threading.Interlocked.CompareExchange(ref this._NewEntry, handler, prior);
                 }
-                while (_NewEntryCoalesceHelper != handler);
+                while ((object)_NewEntryCoalesceHelper != (object)prior);
             }
         }
 
