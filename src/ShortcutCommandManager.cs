@@ -211,9 +211,10 @@ namespace Zalbevan.AfterEffectsPlugin
         /// </summary>
         private KeyboardKey ConvertToKey(String shortcutString)
         {
-            // Matches either a parenthesised, comma-separated list of word tokens or any single
-            // character, and only the first match in the string is used.
-            var regex = Regex.Match(shortcutString, @"((\(([\w,]*)\))|(.))");
+            // Matches either a parenthesised, comma-separated list of tokens (word characters and
+            // "-", as in LEFT-BRACKET) or any single character, and only the first match in the
+            // string is used.
+            var regex = Regex.Match(shortcutString, @"((\(([\w,-]*)\))|(.))");
 
             if (!regex.Success || regex.Groups.Count < 2)
             {
@@ -314,7 +315,7 @@ namespace Zalbevan.AfterEffectsPlugin
         /// </summary>
         private KeyboardShortcut ConvertToShortcut(String shortcutString)
         {
-            var regex = Regex.Match(shortcutString, @"((\(([\w,]*)\))|(.))");
+            var regex = Regex.Match(shortcutString, @"((\(([\w,-]*)\))|(.))");
 
             if (!regex.Success || regex.Groups.Count < 2)
             {

@@ -39,15 +39,17 @@ namespace Zalbevan.AfterEffectsPlugin.Tests
                 File.WriteAllText(Path.Combine(settings, "com.ZalbevanAeService.UDPInfo.json"), "{}");
                 File.WriteAllText(Path.Combine(settings, "UXP Preferences"), "[Translation]\nKeyboardPresetFile=\"Mine.txt\"\n");
                 File.WriteAllText(Path.Combine(settings, "Keyboard Shortcuts", "Mine.txt"),
-                    "[appMenu4452]\n\"Undo\"=\"(100,8,20,PAGE_UP)\"\n\"Cut\"=\"(999,HOME)\"\n\"Copy\"=\"(100,K)\"\n\"Paste\"=\"Q\"\n\"Clear\"=\"(100,NOSUCHKEY)\"\n");
+                    "[appMenu4452]\n\"Undo\"=\"(100,8,20,PAGE_UP)\"\n\"Cut\"=\"(999,HOME)\"\n\"Redo\"=\"(100,LEFT-BRACKET)\"\n\"Copy\"=\"(100,K)\"\n\"Paste\"=\"Q\"\n\"Clear\"=\"(100,NOSUCHKEY)\"\n");
 
                 var plugin = TestEnvironment.LoadPlugin();
 
-                Assert.Equal(new[] { "appMenu4452.Undo", "appMenu4452.Cut" }, plugin.GetActionParameterValues(AfterEffectsConstants.Adjustment.Effect).Select(command => command.Name));
+                Assert.Equal(new[] { "appMenu4452.Undo", "appMenu4452.Cut", "appMenu4452.Redo" }, plugin.GetActionParameterValues(AfterEffectsConstants.Adjustment.Effect).Select(command => command.Name));
                 plugin.RunCommand(AfterEffectsConstants.Command.Undo, null);
                 plugin.RunCommand(AfterEffectsConstants.Command.KeyboardShortcut, "appMenu4452.Cut");
                 Assert.Contains("keys: Control+Alt+Shift+PageUp", environment.Output);
                 Assert.Contains("keys: Home", environment.Output);
+                plugin.RunCommand(AfterEffectsConstants.Command.KeyboardShortcut, "appMenu4452.Redo");
+                Assert.Contains("keys: Control+BracketLeft", environment.Output);
                 plugin.Unload();
             }
         }
