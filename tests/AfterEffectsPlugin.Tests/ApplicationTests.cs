@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 
 using Xunit;
 
@@ -119,7 +118,7 @@ namespace Zalbevan.AfterEffectsPlugin.Tests
 
                 var afterFx = environment.StartAfterFx();
                 var plugin = TestEnvironment.LoadPlugin();
-                Assert.True(SpinWait.SpinUntil(() => environment.Output.Contains("Loading presets"), 8000));
+                TestEnvironment.WaitFor(() => environment.Output.Contains("Loading presets"), "the preset scan");
                 var presets = plugin.GetActionParameterValues(AfterEffectsConstants.Adjustment.Preset);
 
                 Assert.Equal(new[] { ("Blur", "Presets###Text"), ("Fade In", "Presets###Text/Fades"), ("Bounce", "User Presets###Mine") }, presets.Select(preset => (preset.DisplayName, preset.GroupName)));
