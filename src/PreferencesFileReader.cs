@@ -35,71 +35,9 @@ namespace Zalbevan.AfterEffectsPlugin
             }
         }
 
-        private EventHandler<NewGroupEventArgs> _NewGroup;
-        private EventHandler<NewEntryEventArgs> _NewEntry;
-
         // Event handlers.
-        public event EventHandler<NewGroupEventArgs> NewGroup
-        {
-            // Compare-and-swap loop that retries until no other thread has changed the handler
-            // list between read and write, so concurrent subscriptions are not lost.
-            add
-            {
-                EventHandler<NewGroupEventArgs> handler;
-                EventHandler<NewGroupEventArgs> prior;
-                EventHandler<NewGroupEventArgs> _NewGroupCoalesceHelper = this._NewGroup;
-                do
-                {
-                    prior = _NewGroupCoalesceHelper;
-                    handler = (EventHandler<NewGroupEventArgs>)Delegate.Combine(prior, value);
-                    _NewGroupCoalesceHelper = System.Threading.Interlocked.CompareExchange(ref this._NewGroup, handler, prior);
-                }
-                while ((object)_NewGroupCoalesceHelper != (object)prior);
-            }
-            remove
-            {
-                EventHandler<NewGroupEventArgs> handler;
-                EventHandler<NewGroupEventArgs> prior;
-                EventHandler<NewGroupEventArgs> _NewGroupCoalesceHelper = this._NewGroup;
-                do
-                {
-                    prior = _NewGroupCoalesceHelper;
-                    handler = (EventHandler<NewGroupEventArgs>)Delegate.Remove(prior, value);
-                    _NewGroupCoalesceHelper = System.Threading.Interlocked.CompareExchange(ref this._NewGroup, handler, prior);
-                }
-                while ((object)_NewGroupCoalesceHelper != (object)prior);
-            }
-        }
-
-        public event EventHandler<NewEntryEventArgs> NewEntry
-        {
-            add
-            {
-                EventHandler<NewEntryEventArgs> handler;
-                EventHandler<NewEntryEventArgs> prior;
-                EventHandler<NewEntryEventArgs> _NewEntryCoalesceHelper = this._NewEntry;
-                do
-                {
-                    prior = _NewEntryCoalesceHelper;
-                    handler = (EventHandler<NewEntryEventArgs>)Delegate.Combine(prior, value);
-                    _NewEntryCoalesceHelper = System.Threading.Interlocked.CompareExchange(ref this._NewEntry, handler, prior);
-                }
-                while ((object)_NewEntryCoalesceHelper != (object)prior);
-            }
-            remove
-            {
-                EventHandler<NewEntryEventArgs> handler;
-                EventHandler<NewEntryEventArgs> prior;
-                EventHandler<NewEntryEventArgs> _NewEntryCoalesceHelper = this._NewEntry;
-                do
-                {
-                    prior = _NewEntryCoalesceHelper;
-                    handler = (EventHandler<NewEntryEventArgs>)Delegate.Remove(prior, value);
-                    _NewEntryCoalesceHelper = System.Threading.Interlocked.CompareExchange(ref this._NewEntry, handler, prior);
-                }
-                while ((object)_NewEntryCoalesceHelper != (object)prior);
-            }
-        }
+        public event EventHandler<NewGroupEventArgs> NewGroup;
+        public event EventHandler<NewEntryEventArgs> NewEntry;
 
         /// Read input file.  
         public bool ReadFile(string filePath)
@@ -155,10 +93,10 @@ namespace Zalbevan.AfterEffectsPlugin
                                 groupName = m.Groups[1].Value;
 
                                 // Group event handling.
-                                if (_NewGroup != null)
+                                if (NewGroup != null)
                                 {
                                     var args = new NewGroupEventArgs(groupName);
-                                    _NewGroup(this, args);
+                                    NewGroup(this, args);
                                     // Cancelling from a handler stops the whole read and makes the
                                     // method return false.
                                     if (args.Cancel)
@@ -209,10 +147,10 @@ namespace Zalbevan.AfterEffectsPlugin
                                     value = value.Trim('"');
 
                                     // Entry event handling.
-                                    if (_NewEntry != null)
+                                    if (NewEntry != null)
                                     {
                                         var args = new NewEntryEventArgs(groupName, name, value);
-                                        _NewEntry(this, args);
+                                        NewEntry(this, args);
                                         // A cancelled entry ends the read early with false, which
                                         // lets callers stop once they find what they need.
                                         if (args.Cancel)
