@@ -22,9 +22,9 @@ namespace Zalbevan.AfterEffectsPlugin
 
         private readonly String supportUrl = AfterEffectsConstants.Plugin.SupportUrl;
 
-        private PluginActionParameter[] workspaceCommands = null;
+        private PluginActionParameter[] viewCommands = null;
 
-        private Container dIcontainer = null;
+        private Container container = null;
 
         private IPluginCommunication pluginCommunicationService = null;
 
@@ -66,31 +66,31 @@ namespace Zalbevan.AfterEffectsPlugin
 
         #region Constructor
 
-        public AfterEffectsPlugin() => this.IcRegisterDependencies();
+        public AfterEffectsPlugin() => this.RegisterDependencies();
 
-        private void IcRegisterDependencies()
+        private void RegisterDependencies()
         {
-            this.dIcontainer = new Container();
+            this.container = new Container();
 
             // All services except the dictionary file are singletons, so the instances resolved in
             // Load are the same ones used by later handlers.
-            this.dIcontainer.Register<IConfigurationManager, ConfigurationManager>(Reuse.Singleton);
-            this.dIcontainer.Register<IPluginCommunication, PluginCommunication>(Reuse.Singleton);
-            this.dIcontainer.Register<IListener, Listener>(Reuse.Singleton);
-            this.dIcontainer.Register<IShortcutCommandManager, ShortcutCommandManager>(Reuse.Singleton);
-            this.dIcontainer.Register<IMenuCommandManager, MenuCommandManager>(Reuse.Singleton);
+            this.container.Register<IConfigurationManager, ConfigurationManager>(Reuse.Singleton);
+            this.container.Register<IPluginCommunication, PluginCommunication>(Reuse.Singleton);
+            this.container.Register<IListener, Listener>(Reuse.Singleton);
+            this.container.Register<IShortcutCommandManager, ShortcutCommandManager>(Reuse.Singleton);
+            this.container.Register<IMenuCommandManager, MenuCommandManager>(Reuse.Singleton);
             // Dictionary files are transient: each resolve yields a new instance that the
             // container tracks for disposal, so each language load starts fresh.
-            this.dIcontainer.Register<IDictionaryFile, DictionaryFile>(setup: Setup.With(allowDisposableTransient: true, trackDisposableTransient: true));
+            this.container.Register<IDictionaryFile, DictionaryFile>(setup: Setup.With(allowDisposableTransient: true, trackDisposableTransient: true));
         }
 
-        private void IcResolveDependencies()
+        private void ResolveDependencies()
         {
-            this.configurationManagerService = this.dIcontainer.Resolve<IConfigurationManager>();
-            this.pluginCommunicationService = this.dIcontainer.Resolve<IPluginCommunication>();
-            this.listenerService = this.dIcontainer.Resolve<IListener>();
-            this.shortcutCommandManagerService = this.dIcontainer.Resolve<IShortcutCommandManager>();
-            this.menuCommandManagerService = this.dIcontainer.Resolve<IMenuCommandManager>();
+            this.configurationManagerService = this.container.Resolve<IConfigurationManager>();
+            this.pluginCommunicationService = this.container.Resolve<IPluginCommunication>();
+            this.listenerService = this.container.Resolve<IListener>();
+            this.shortcutCommandManagerService = this.container.Resolve<IShortcutCommandManager>();
+            this.menuCommandManagerService = this.container.Resolve<IMenuCommandManager>();
         }
 
         #endregion
@@ -116,7 +116,7 @@ namespace Zalbevan.AfterEffectsPlugin
             // and reports plugin status.
             this.CheckIsPluginInstalled();
 
-            this.IcResolveDependencies();
+            this.ResolveDependencies();
 
             // The configuration and the communication file path must be initialised before any
             // manager loads or any connection is attempted.
@@ -128,7 +128,7 @@ namespace Zalbevan.AfterEffectsPlugin
             this.SetupManagers(AfterEffectsUtils.AdobeLanguageIdentifiers.En);
             ((LocalizationEngine)this.Localization).SetCurrentLanguage(LocalizationEngine.DefaultLanguage);
 
-            this.IcRegisterAssemblyResources();
+            this.RegisterAssemblyResources();
 
             // This timer is the reconnect loop. It runs while the application is up but the link
             // is down.
@@ -172,11 +172,11 @@ namespace Zalbevan.AfterEffectsPlugin
 
         private void SetupManagers(String language)
         {
-            var digitalIconsDictionaryFile = this.dIcontainer.Resolve<IDictionaryFile>();
+            var dictionaryFile = this.container.Resolve<IDictionaryFile>();
 
-            digitalIconsDictionaryFile.Load(AfterEffectsHelpers.GetApplicationDirectory(this.AdobeClientApplication.LatestInstalledVersion), language);
-            this.shortcutCommandManagerService.Load(digitalIconsDictionaryFile);
-            this.menuCommandManagerService.Load(digitalIconsDictionaryFile);
+            dictionaryFile.Load(AfterEffectsHelpers.GetApplicationDirectory(this.AdobeClientApplication.LatestInstalledVersion), language);
+            this.shortcutCommandManagerService.Load(dictionaryFile);
+            this.menuCommandManagerService.Load(dictionaryFile);
         }
 
         private String GetApplicationLanguage()
@@ -539,7 +539,7 @@ namespace Zalbevan.AfterEffectsPlugin
 
         private PluginActionParameter[] GetViewCommands()
         {
-            if (this.workspaceCommands == null)
+            if (this.viewCommands == null)
             {
                 var pluginActionParameters = new List<PluginActionParameter>();
                 // Entries are flat id,name pairs. An odd trailing field is ignored by integer
@@ -549,16 +549,16 @@ namespace Zalbevan.AfterEffectsPlugin
                 {
                     pluginActionParameters.Add(new PluginActionParameter(tmp[j * 2], tmp[j * 2 + 1], AfterEffectsConstants.CommandGroupNames.View));
                 }
-                this.workspaceCommands = pluginActionParameters.ToArray();
+                this.viewCommands = pluginActionParameters.ToArray();
             }
-            return this.workspaceCommands;
+            return this.viewCommands;
         }
 
         #region Actions
 
         private void CheckPanelParameter(String name, Int32 value)
         {
-            var cmd = this.IcGetResourceContent(AfterEffectsConstants.Template.PanelParameter);
+            var cmd = this.GetResourceContent(AfterEffectsConstants.Template.PanelParameter);
             if (!String.IsNullOrEmpty(cmd))
             {
                 cmd = cmd.Replace(AfterEffectsConstants.Placeholder.Command, AfterEffectsConstants.Characters.QuoteText + name + AfterEffectsConstants.Characters.QuoteText)
@@ -571,7 +571,7 @@ namespace Zalbevan.AfterEffectsPlugin
         {
             // Unlike the other template senders this one does not check for an empty template, so
             // a null template makes the following Replace throw.
-            var cmd = this.IcGetResourceContent(command);
+            var cmd = this.GetResourceContent(command);
 
             cmd = cmd.Replace(AfterEffectsConstants.Parameter.DialogValue, value.ToString());
 
@@ -587,7 +587,7 @@ namespace Zalbevan.AfterEffectsPlugin
 
         private void CheckEffectParameter(String name, Int32 value)
         {
-            var cmd = this.IcGetResourceContent(AfterEffectsConstants.Template.EffectParameter);
+            var cmd = this.GetResourceContent(AfterEffectsConstants.Template.EffectParameter);
             if (!String.IsNullOrEmpty(cmd))
             {
                 cmd = cmd.Replace(AfterEffectsConstants.Placeholder.Command, AfterEffectsConstants.Characters.QuoteText + name + AfterEffectsConstants.Characters.QuoteText)
@@ -598,7 +598,7 @@ namespace Zalbevan.AfterEffectsPlugin
 
         private void CheckKnobParameter(String name, Int32 value)
         {
-            var cmd = this.IcGetResourceContent(AfterEffectsConstants.Template.KnobParameter);
+            var cmd = this.GetResourceContent(AfterEffectsConstants.Template.KnobParameter);
             if (!String.IsNullOrEmpty(cmd))
             {
                 cmd = cmd.Replace(AfterEffectsConstants.Placeholder.Command, AfterEffectsConstants.Characters.QuoteText + name + AfterEffectsConstants.Characters.QuoteText)
@@ -609,7 +609,7 @@ namespace Zalbevan.AfterEffectsPlugin
 
         private void SendViewCommand(String view, Int32 value, Boolean isCommand = false)
         {
-            var cmd = this.IcGetResourceContent(AfterEffectsConstants.Template.View);
+            var cmd = this.GetResourceContent(AfterEffectsConstants.Template.View);
             if (!String.IsNullOrEmpty(cmd))
             {
                 // A null view becomes an empty string, so the placeholder is still removed. The
@@ -697,7 +697,7 @@ namespace Zalbevan.AfterEffectsPlugin
         {
             Tracer.Trace($"Apply preset [{presetPath}]");
 
-            var command = this.IcGetResourceContent(AfterEffectsConstants.Template.Preset);
+            var command = this.GetResourceContent(AfterEffectsConstants.Template.Preset);
             if (!String.IsNullOrEmpty(command))
             {
                 // If presets have not been listed since startup, jsxParameters is empty, so the
@@ -730,7 +730,7 @@ namespace Zalbevan.AfterEffectsPlugin
 
         private void CheckPreviousNextFrame(Int32 value)
         {
-            var command = this.IcGetResourceContent(AfterEffectsConstants.Template.Frame);
+            var command = this.GetResourceContent(AfterEffectsConstants.Template.Frame);
             if (!String.IsNullOrEmpty(command))
             {
                 command = command.Replace(AfterEffectsConstants.Parameter.DialogValue, value.ToString());
@@ -767,7 +767,7 @@ namespace Zalbevan.AfterEffectsPlugin
         {
             Tracer.Trace($"Run Menu command [{parameter}]");
 
-            var command = this.IcGetResourceContent(AfterEffectsConstants.Template.MenuCommand);
+            var command = this.GetResourceContent(AfterEffectsConstants.Template.MenuCommand);
             if (!String.IsNullOrEmpty(command))
             {
                 command = command.Replace(AfterEffectsConstants.Parameter.CommandMenuCommand, parameter);
@@ -779,7 +779,7 @@ namespace Zalbevan.AfterEffectsPlugin
         {
             Tracer.Trace("Run default command");
 
-            var command = this.IcGetResourceContent(AfterEffectsConstants.Template.Default);
+            var command = this.GetResourceContent(AfterEffectsConstants.Template.Default);
             if (!String.IsNullOrEmpty(command))
             {
                 this.SendCommandAndDiscardResponse(command);
@@ -907,18 +907,18 @@ namespace Zalbevan.AfterEffectsPlugin
                 return String.Empty;
             }
 
-            var request = this.pluginCommunicationService.SendAndReceive(AfterEffectsConstants.Command.PanelInfoList, DefaultIoTimeoutMs);
+            var response = this.pluginCommunicationService.SendAndReceive(AfterEffectsConstants.Command.PanelInfoList, DefaultIoTimeoutMs);
             // Every reply, even an empty one, overwrites the on-disk cache used as the fallback.
-            this.CacheLastResponse(request);
+            this.CacheLastResponse(response);
 
-            return request;
+            return response;
         }
 
         private void CheckWorkspace(String workspace)
         {
             Tracer.Trace($"Set workspace [{workspace}]");
 
-            var command = this.IcGetResourceContent(AfterEffectsConstants.Template.Workspace);
+            var command = this.GetResourceContent(AfterEffectsConstants.Template.Workspace);
             if (!String.IsNullOrEmpty(command))
             {
                 command = command.Replace(AfterEffectsConstants.Parameter.DialogText, workspace);
@@ -1068,18 +1068,18 @@ namespace Zalbevan.AfterEffectsPlugin
             // Delimiter sequences in the payload are rewritten so they cannot be mistaken for the
             // command and parameter framing of the link. Both the valid and the invalid command
             // delimiter map to the same replacement.
-            var response = command
+            var payload = command
                 .Replace(AfterEffectsConstants.CommandDelimiter, AfterEffectsConstants.CommandDelimeterReplacement)
                 .Replace(AfterEffectsConstants.InvalidCommandDelimiter, AfterEffectsConstants.CommandDelimeterReplacement)
                 .Replace(AfterEffectsConstants.ParameterDelimeter, AfterEffectsConstants.DelimiterReplacement);
 
             if (sendAndReceive)
             {
-                return this.pluginCommunicationService.SendAndReceive(AfterEffectsConstants.Command.CommandPrefix + response, ioTimeoutMs);
+                return this.pluginCommunicationService.SendAndReceive(AfterEffectsConstants.Command.CommandPrefix + payload, ioTimeoutMs);
             }
             else
             {
-                this.pluginCommunicationService.Send(AfterEffectsConstants.Command.CommandPrefix + response);
+                this.pluginCommunicationService.Send(AfterEffectsConstants.Command.CommandPrefix + payload);
                 return String.Empty;
             }
         }
@@ -1199,7 +1199,7 @@ namespace Zalbevan.AfterEffectsPlugin
             }
         }
 
-        private void IcRegisterAssemblyResources()
+        private void RegisterAssemblyResources()
         {
             const String ResourcePrefix = "AfterEffectsPlugin.";
 
@@ -1217,7 +1217,7 @@ namespace Zalbevan.AfterEffectsPlugin
         {
             using (var s = this.Assembly.GetManifestResourceStream(resourceName))
             {
-                // A missing stream is stored as null, which IcGetResourceContent later reports.
+                // A missing stream is stored as null, which GetResourceContent later reports.
                 if (s != null)
                 {
                     using (var sr = new StreamReader(s))
@@ -1231,7 +1231,7 @@ namespace Zalbevan.AfterEffectsPlugin
             }
         }
 
-        private String IcGetResourceContent(String resourceNameSuffix)
+        private String GetResourceContent(String resourceNameSuffix)
         {
             // The dictionary indexer throws KeyNotFoundException when the template name was never
             // registered, so every template passed here must exist as an embedded ".json" resource
