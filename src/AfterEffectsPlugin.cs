@@ -251,8 +251,8 @@ namespace Zalbevan.AfterEffectsPlugin
                 case AfterEffectsConstants.Command.PerspectiveNavigate:
                     // Only the view name after the separator is used for a press. The multiplier
                     // field is ignored because the step value is fixed at 0.
-                    var p = parameter.Split(AfterEffectsConstants.Characters.ParameterSeparator, StringSplitOptions.None);
-                    this.SendViewCommand(p[1], 0, true);
+                    var parts = parameter.Split(AfterEffectsConstants.Characters.ParameterSeparator, StringSplitOptions.None);
+                    this.SendViewCommand(parts[1], 0, true);
                     break;
 
                 case AfterEffectsConstants.Command.Perspective:
@@ -353,10 +353,10 @@ namespace Zalbevan.AfterEffectsPlugin
                     break;
 
                 case AfterEffectsConstants.Adjustment.PerspectiveNavigate:
-                    var p = parameter.Split(AfterEffectsConstants.Characters.ParameterSeparator, StringSplitOptions.None);
+                    var parts = parameter.Split(AfterEffectsConstants.Characters.ParameterSeparator, StringSplitOptions.None);
                     // Turning in the forward navigation direction inverts the sign, so both
                     // directions map onto one view command with opposite step signs.
-                    if (p[1] == AfterEffectsConstants.Command.PerspectiveNavigateForward)
+                    if (parts[1] == AfterEffectsConstants.Command.PerspectiveNavigateForward)
                     {
                         diff *= -1;
                     }
@@ -364,7 +364,7 @@ namespace Zalbevan.AfterEffectsPlugin
                     // is parsed as an integer and scales the step, so "2" with a diff of 3 sends
                     // 6. A parameter without a separator throws IndexOutOfRange, and a non-numeric
                     // first field throws FormatException.
-                    this.SendViewCommand(p[1], Int32.Parse(p[0]) * diff, false);
+                    this.SendViewCommand(parts[1], Int32.Parse(parts[0]) * diff, false);
                     break;
 
                 case AfterEffectsConstants.Adjustment.PanelParameter:
@@ -544,10 +544,10 @@ namespace Zalbevan.AfterEffectsPlugin
                 var pluginActionParameters = new List<PluginActionParameter>();
                 // Entries are flat id,name pairs. An odd trailing field is ignored by integer
                 // division, so 5 fields give 2 commands.
-                var tmp = AfterEffectsConstants.PerspectiveCommands.WithoutQuotes.SplitCsv(AfterEffectsConstants.Characters.CsvSeparator);
-                for (var j = 0; j < tmp.Length / 2; j++)
+                var commands = AfterEffectsConstants.PerspectiveCommands.WithoutQuotes.SplitCsv(AfterEffectsConstants.Characters.CsvSeparator);
+                for (var j = 0; j < commands.Length / 2; j++)
                 {
-                    pluginActionParameters.Add(new PluginActionParameter(tmp[j * 2], tmp[j * 2 + 1], AfterEffectsConstants.CommandGroupNames.View));
+                    pluginActionParameters.Add(new PluginActionParameter(commands[j * 2], commands[j * 2 + 1], AfterEffectsConstants.CommandGroupNames.View));
                 }
                 this.viewCommands = pluginActionParameters.ToArray();
             }
@@ -645,10 +645,10 @@ namespace Zalbevan.AfterEffectsPlugin
             if (this.renderQueueCommands == null)
             {
                 var pluginActionParameters = new List<PluginActionParameter>();
-                var tmp = AfterEffectsConstants.QueueCommands.WithoutQuotes.SplitCsv(AfterEffectsConstants.Characters.CsvSeparator);
-                for (var j = 0; j < tmp.Length / 2; j++)
+                var commands = AfterEffectsConstants.QueueCommands.WithoutQuotes.SplitCsv(AfterEffectsConstants.Characters.CsvSeparator);
+                for (var j = 0; j < commands.Length / 2; j++)
                 {
-                    pluginActionParameters.Add(new PluginActionParameter(tmp[j * 2], tmp[j * 2 + 1], AfterEffectsConstants.CommandGroupNames.RenderQueue));
+                    pluginActionParameters.Add(new PluginActionParameter(commands[j * 2], commands[j * 2 + 1], AfterEffectsConstants.CommandGroupNames.RenderQueue));
                 }
                 this.renderQueueCommands = pluginActionParameters.ToArray();
             }
@@ -791,10 +791,10 @@ namespace Zalbevan.AfterEffectsPlugin
             if (this.fontCommands == null)
             {
                 var pluginActionParameters = new List<PluginActionParameter>();
-                var tmp = AfterEffectsConstants.FontCommands.WithoutQuotes.SplitCsv(AfterEffectsConstants.Characters.CsvSeparator);
-                for (var j = 0; j < tmp.Length / 2; j++)
+                var commands = AfterEffectsConstants.FontCommands.WithoutQuotes.SplitCsv(AfterEffectsConstants.Characters.CsvSeparator);
+                for (var j = 0; j < commands.Length / 2; j++)
                 {
-                    pluginActionParameters.Add(new PluginActionParameter(tmp[j * 2], tmp[j * 2 + 1], AfterEffectsConstants.CommandGroupNames.Font));
+                    pluginActionParameters.Add(new PluginActionParameter(commands[j * 2], commands[j * 2 + 1], AfterEffectsConstants.CommandGroupNames.Font));
                 }
                 this.fontCommands = pluginActionParameters.ToArray();
             }
@@ -856,7 +856,7 @@ namespace Zalbevan.AfterEffectsPlugin
                     .ToList();
 
                 var lines = panelInfo.Split(new[] { AfterEffectsConstants.PanelInfoLineSeparator }, StringSplitOptions.RemoveEmptyEntries);
-                var res = new List<PluginActionParameter>();
+                var pluginActionParameters = new List<PluginActionParameter>();
 
                 foreach (var line in lines)
                 {
@@ -886,12 +886,12 @@ namespace Zalbevan.AfterEffectsPlugin
                             continue;
                     }
 
-                    res.Add(new PluginActionParameter(fields[0], fields[1], AfterEffectsConstants.CommandGroupNames.Panel + CommonStrings.SubgroupSeparator + subGroupName));
+                    pluginActionParameters.Add(new PluginActionParameter(fields[0], fields[1], AfterEffectsConstants.CommandGroupNames.Panel + CommonStrings.SubgroupSeparator + subGroupName));
                 }
 
                 // Sorting by group name and then display name keeps the subgroups together in the
                 // list shown to the user.
-                var commands = res.OrderBy(x => x.GroupName + "_" + x.DisplayName).ToArray();
+                var commands = pluginActionParameters.OrderBy(x => x.GroupName + "_" + x.DisplayName).ToArray();
                 Tracer.Trace($"{commands.Length} panel commands available");
 
                 this.panelCommands = commands;
@@ -947,10 +947,7 @@ namespace Zalbevan.AfterEffectsPlugin
         {
             try
             {
-                String[] paths = { this.GetPluginDataDirectory(), AfterEffectsConstants.LastResponseFilename };
-                var text = File.ReadAllText(Path.Combine(paths));
-
-                return text;
+                return File.ReadAllText(Path.Combine(this.GetPluginDataDirectory(), AfterEffectsConstants.LastResponseFilename));
             }
             catch
             {
@@ -1012,14 +1009,14 @@ namespace Zalbevan.AfterEffectsPlugin
 
         private String[] GetPluginsDirectories()
         {
-            var res = new List<String>();
+            var pluginsDirectories = new List<String>();
             // There is one plugins directory per installed application version, so the panel
             // reaches every version, not only the latest.
             foreach (var adobeProduct in this.AdobeClientApplication.AllInstalledVersions)
             {
-                res.Add(AfterEffectsHelpers.GetPluginsDirectory(adobeProduct));
+                pluginsDirectories.Add(AfterEffectsHelpers.GetPluginsDirectory(adobeProduct));
             }
-            return res.ToArray();
+            return pluginsDirectories.ToArray();
         }
 
         private String GetPanelFilePath(String pluginsDir)
@@ -1175,7 +1172,7 @@ namespace Zalbevan.AfterEffectsPlugin
             // The group is the category joined to the relative folder path. For example, presets
             // in "Text/Fades" under the presets category are grouped as category, subgroup
             // separator, then "Text/Fades". Files lying directly in the root are not scanned.
-            var d = categoryName + CommonStrings.SubgroupSeparator + subDir;
+            var groupName = categoryName + CommonStrings.SubgroupSeparator + subDir;
 
             var files = subDirectoryToBrowse.GetFiles("*.erdkp");
 
@@ -1195,7 +1192,7 @@ namespace Zalbevan.AfterEffectsPlugin
                 pluginActionParameters.Add(new PluginActionParameter(
                     path,
                     Path.GetFileNameWithoutExtension(file.Name),
-                    d));
+                    groupName));
             }
         }
 
@@ -1237,13 +1234,13 @@ namespace Zalbevan.AfterEffectsPlugin
             // registered, so every template passed here must exist as an embedded ".json" resource
             // under the "AfterEffectsPlugin." prefix. A registered but unreadable resource is
             // stored as null and only logged here, so callers must check for null or empty.
-            var res = this.resources[resourceNameSuffix];
-            if (String.IsNullOrEmpty(res))
+            var content = this.resources[resourceNameSuffix];
+            if (String.IsNullOrEmpty(content))
             {
                 Tracer.Warning("Couldn't load resource file: [" + resourceNameSuffix + "]");
             }
 
-            return res;
+            return content;
         }
 
         #endregion
