@@ -149,7 +149,7 @@ namespace Zalbevan.AfterEffectsPlugin
                 // it must match what TryGetKeyboardShortcut callers pass.
                 String entryName = $"{args.GroupName}{FileConstants.ENTRY_FIELD_SEPARATOR}{args.EntryName}";
 
-                var dict = new List<String>()
+                var excludedEntryNames = new List<String>()
                 {
                     FileConstants.COMMAND_IDENTIFIER,
                     FileConstants.EFFECT_IDENTIFIER
@@ -157,7 +157,7 @@ namespace Zalbevan.AfterEffectsPlugin
 
                 // The excluded identifiers are compared against the full group-qualified name, so
                 // they must be defined in that same form.
-                if (dict.Contains(entryName))
+                if (excludedEntryNames.Contains(entryName))
                 {
                     Tracer.Trace($"ShortcutCommandManager.LoadPreferencesFile: Not adding ShortCutCommandParameter for {commandName}");
                     return;
@@ -214,28 +214,28 @@ namespace Zalbevan.AfterEffectsPlugin
             // Matches either a parenthesised, comma-separated list of tokens (word characters and
             // "-", as in LEFT-BRACKET) or any single character, and only the first match in the
             // string is used.
-            var regex = Regex.Match(shortcutString, @"((\(([\w,-]*)\))|(.))");
+            var match = Regex.Match(shortcutString, @"((\(([\w,-]*)\))|(.))");
 
-            if (!regex.Success || regex.Groups.Count < 2)
+            if (!match.Success || match.Groups.Count < 2)
             {
                 Tracer.Warning($"ShortcutCommandManager.ConvertToKey: Match failed for {shortcutString}");
                 return null;
             }
 
-            for (var index = 3; index < regex.Groups.Count; index++)
+            for (var index = 3; index < match.Groups.Count; index++)
             {
                 // Group 3 holds the key list inside the parentheses and group 4 a lone character;
                 // groups 1 and 2 would keep the parentheses, so the loop starts at 3.
-                var test = regex.Groups[index].Value;
+                var keyList = match.Groups[index].Value;
 
-                if (test.Length == 0)
+                if (keyList.Length == 0)
                 {
                     continue;
                 }
 
                 // A key code between parentheses contains a comma which is not
                 // part of the expression to split
-                var stringsArray = test.SplitCsv(',');
+                var stringsArray = keyList.SplitCsv(',');
                 var modifierKey = ModifierKey.None;
                 // Every element except the last is a modifier code and they are combined with OR;
                 // the last element is always the key itself.
@@ -315,26 +315,26 @@ namespace Zalbevan.AfterEffectsPlugin
         /// </summary>
         private KeyboardShortcut ConvertToShortcut(String shortcutString)
         {
-            var regex = Regex.Match(shortcutString, @"((\(([\w,-]*)\))|(.))");
+            var match = Regex.Match(shortcutString, @"((\(([\w,-]*)\))|(.))");
 
-            if (!regex.Success || regex.Groups.Count < 2)
+            if (!match.Success || match.Groups.Count < 2)
             {
                 Tracer.Warning($"ShortcutCommandManager.ConvertToShortcut: Match failed for {shortcutString}");
                 return null;
             }
 
-            for (var index = 3; index < regex.Groups.Count; index++)
+            for (var index = 3; index < match.Groups.Count; index++)
             {
-                var test = regex.Groups[index].Value;
+                var keyList = match.Groups[index].Value;
 
-                if (test.Length == 0)
+                if (keyList.Length == 0)
                 {
                     continue;
                 }
 
                 // A key code between parentheses contains a comma which is not
                 // part of the expression to split
-                var stringsArray = test.SplitCsv(',');
+                var stringsArray = keyList.SplitCsv(',');
 
                 var modifierKey = ModifierKey.None;
                 for (var i = 0; i < stringsArray.Length - 1; i += 1)
@@ -470,10 +470,10 @@ namespace Zalbevan.AfterEffectsPlugin
         /// </summary>
         internal static Char ConvertStringToChar(String s)
         {
-            if (s.EqualsNoCase("HASHMARK")) return (Char)35;
-            if (s.EqualsNoCase("LEFTPAREN")) return (Char)40;
-            if (s.EqualsNoCase("ROFO_COMMA")) return (Char)44;
-            if (s.EqualsNoCase("Space")) return (Char)32;
+            if (s.EqualsNoCase("HASHMARK")) return '#';
+            if (s.EqualsNoCase("LEFTPAREN")) return '(';
+            if (s.EqualsNoCase("ROFO_COMMA")) return ',';
+            if (s.EqualsNoCase("Space")) return ' ';
 
             // Any other single character is taken literally and lowercased, so "A" gives 'a'.
             if (1 == s.Length)
