@@ -53,7 +53,7 @@ namespace Zalbevan.AfterEffectsPlugin
         /// A zero-length read only waits for data to arrive; OnRead then drains the stream with
         /// synchronous reads into the 1024-byte buffer.
         /// </summary>
-        private void Read() => this._stream.BeginRead(this._buffer, 0, 0, new AsyncCallback(this.OnRead), null);
+        private void Read() => this._stream.BeginRead(this._buffer, 0, 0, this.OnRead, null);
 
         /// <summary>
         /// Expects "length:payload"; the length prefix is checked to be an integer but not compared
@@ -61,9 +61,6 @@ namespace Zalbevan.AfterEffectsPlugin
         /// </summary>
         private void OnRead(IAsyncResult result)
         {
-            String message = default;
-            Int32 lengthIndex = default;
-
             try
             {
                 this._stream.EndRead(result);
@@ -86,8 +83,8 @@ namespace Zalbevan.AfterEffectsPlugin
                     Tracer.Trace($"{nameof(this.OnRead)} - Received {total} bytes:");
 
                     // Get the message and the length header
-                    message = messageSb.ToString();
-                    lengthIndex = message.IndexOf(':');
+                    var message = messageSb.ToString();
+                    var lengthIndex = message.IndexOf(':');
 
                     // Check if received message is what we expect
                     if (lengthIndex <= 0)
