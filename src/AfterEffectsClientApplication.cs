@@ -59,7 +59,7 @@ namespace Zalbevan.AfterEffectsPlugin
         {
             // Both paths sit in the user's own folders: the roaming application data folder on
             // Windows, the personal folder elsewhere.
-            var root = (Helpers.IsWindows())
+            var root = Helpers.IsWindows()
                 ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Adobe", "UXP/PluginsStorage/PHSP/6")
                 : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Library", "Application Support", "Adobe", "UXP/PluginsStorage/PHSP/6");
 

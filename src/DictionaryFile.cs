@@ -105,8 +105,7 @@ namespace Zalbevan.AfterEffectsPlugin
                 if (File.Exists(fileName))
                 {
                     Tracer.Trace("DictionaryFile.ReadDictFile - file successfully found.");
-                    result = new FileStream(fileName, FileMode.Open, FileAccess.Read);
-                    return result;
+                    return new FileStream(fileName, FileMode.Open, FileAccess.Read);
                 }
 
                 Tracer.Trace("DictionaryFile.ReadDictFile - file NOT FOUND.");
@@ -137,7 +136,7 @@ namespace Zalbevan.AfterEffectsPlugin
 
         private string CreateDisplayName(String s)
         {
-            return (s.SplitWords()).FirstCharToUpper().Trim();
+            return s.SplitWords().FirstCharToUpper().Trim();
         }
 
 

@@ -32,7 +32,7 @@ namespace Zalbevan.AfterEffectsPlugin
                 this.ExecuteAction("WHEEL_CAMERA_ORBIT", null, deviceTouchEvent.DeltaX);
                 // Vertical drag is negated so that the orbit direction matches the device's Y axis
                 // as the action expects it.
-                this.ExecuteAction("WHEEL_CAMERA_ORBIT_VERTICAL", null, deviceTouchEvent.DeltaY * (-1));
+                this.ExecuteAction("WHEEL_CAMERA_ORBIT_VERTICAL", null, deviceTouchEvent.DeltaY * -1);
             }
         }
 
