@@ -18,10 +18,10 @@ namespace Zalbevan.AfterEffectsPlugin
 
         public const String InvalidCommandDelimiter = "#eom#";
 
-        public const String CommandDelimeterReplacement = "# EOM #";
+        public const String CommandDelimiterReplacement = "# EOM #";
 
         // Separates a message's prefix from its payload.
-        public const String ParameterDelimeter = "|#|";
+        public const String ParameterDelimiter = "|#|";
 
         public const String DelimiterReplacement = "| # |";
 
@@ -105,13 +105,13 @@ namespace Zalbevan.AfterEffectsPlugin
             public const String Last = "Last";
 
             // Messages to and from the After Effects service.
-            public const String CommandPrefix = "command" + ParameterDelimeter;
-            public const String ScriptPrefix = "script" + ParameterDelimeter;
-            public const String EvtScriptLanguage = "language" + ParameterDelimeter;
-            public const String PanelInfoList = "panelinfo" + ParameterDelimeter;
+            public const String CommandPrefix = "command" + ParameterDelimiter;
+            public const String ScriptPrefix = "script" + ParameterDelimiter;
+            public const String EvtScriptLanguage = "language" + ParameterDelimiter;
+            public const String PanelInfoList = "panelinfo" + ParameterDelimiter;
             public const String PanelPrePurge = "PanelPrePurge";
-            public const String ViewZoomIn = "zoom" + ParameterDelimeter + "in";
-            public const String ViewZoomOut = "zoom" + ParameterDelimeter + "out";
+            public const String ViewZoomIn = "zoom" + ParameterDelimiter + "in";
+            public const String ViewZoomOut = "zoom" + ParameterDelimiter + "out";
 
             public static class Response
             {
@@ -363,7 +363,7 @@ namespace Zalbevan.AfterEffectsPlugin
     }
 
     // Separators of the command dictionary.
-    public static class SP
+    public static class DictionarySeparators
     {
         public const Char INDENT_SEPARATOR = '\t';
     }

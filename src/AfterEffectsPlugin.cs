@@ -1066,9 +1066,9 @@ namespace Zalbevan.AfterEffectsPlugin
             // command and parameter framing of the link. Both the valid and the invalid command
             // delimiter map to the same replacement.
             var payload = command
-                .Replace(AfterEffectsConstants.CommandDelimiter, AfterEffectsConstants.CommandDelimeterReplacement)
-                .Replace(AfterEffectsConstants.InvalidCommandDelimiter, AfterEffectsConstants.CommandDelimeterReplacement)
-                .Replace(AfterEffectsConstants.ParameterDelimeter, AfterEffectsConstants.DelimiterReplacement);
+                .Replace(AfterEffectsConstants.CommandDelimiter, AfterEffectsConstants.CommandDelimiterReplacement)
+                .Replace(AfterEffectsConstants.InvalidCommandDelimiter, AfterEffectsConstants.CommandDelimiterReplacement)
+                .Replace(AfterEffectsConstants.ParameterDelimiter, AfterEffectsConstants.DelimiterReplacement);
 
             if (sendAndReceive)
             {

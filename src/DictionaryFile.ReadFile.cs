@@ -18,7 +18,7 @@ namespace Zalbevan.AfterEffectsPlugin
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
-                    var separator = line.IndexOf(SP.INDENT_SEPARATOR);
+                    var separator = line.IndexOf(DictionarySeparators.INDENT_SEPARATOR);
                     var handedOn = separator < 0
                         ? lineAction(line, "")
                         : lineAction(line.Substring(separator + 1), line.Substring(0, separator));

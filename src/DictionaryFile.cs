@@ -152,7 +152,7 @@ namespace Zalbevan.AfterEffectsPlugin
             }
 
             //Split into column entries
-            var tokens = line.SplitCsv(SP.INDENT_SEPARATOR);
+            var tokens = line.SplitCsv(DictionarySeparators.INDENT_SEPARATOR);
 
             // Only command lines with exactly 31 or 33 columns are used; any other count is
             // skipped silently, so a format change with extra columns drops every entry.

@@ -18,7 +18,7 @@ namespace Zalbevan.AfterEffectsPlugin
             {
                 if (line.StartsWithNoCase("COMMAND"))
                 {
-                    var tokens = line.SplitCsv(SP.INDENT_SEPARATOR);
+                    var tokens = line.SplitCsv(DictionarySeparators.INDENT_SEPARATOR);
                     var commandId = tokens[tokens.Length - 1];
                     menuCommands.Add(new PluginActionParameter(commandId, dictionaryFile.GetDisplayName(commandId), dictionaryFile.GetGroupName(commandId)).ApplyBlacklistMap().ApplyRenameMap());
                 }
