@@ -245,7 +245,7 @@ namespace Zalbevan.AfterEffectsPlugin
                     break;
 
                 case AfterEffectsConstants.Command.EffectParameter:
-                    this.CheckEffectParameter(parameter, 0);
+                    this.SendEffectParameter(parameter, 0);
                     break;
 
                 case AfterEffectsConstants.Command.PerspectiveNavigate:
@@ -260,27 +260,27 @@ namespace Zalbevan.AfterEffectsPlugin
                     break;
 
                 case AfterEffectsConstants.Command.PanelParameter:
-                    this.CheckPanelParameter(parameter, 0);
+                    this.SendPanelParameter(parameter, 0);
                     break;
 
                 case AfterEffectsConstants.Command.KnobParameter:
-                    this.CheckKnobParameter(parameter, 0);
+                    this.SendKnobParameter(parameter, 0);
                     break;
 
                 case AfterEffectsConstants.Command.NextFrame:
-                    this.CheckPreviousNextFrame(1);
+                    this.SendPreviousNextFrame(1);
                     break;
 
                 case AfterEffectsConstants.Command.PreviousFrame:
-                    this.CheckPreviousNextFrame(-1);
+                    this.SendPreviousNextFrame(-1);
                     break;
 
                 case AfterEffectsConstants.Command.Workspace:
-                    this.CheckWorkspace(parameter);
+                    this.SetWorkspace(parameter);
                     break;
 
                 case AfterEffectsConstants.Command.MenuCommand:
-                    this.CheckMenuCommand(parameter);
+                    this.RunMenuCommand(parameter);
                     break;
 
                 case AfterEffectsConstants.Command.Preset:
@@ -349,7 +349,7 @@ namespace Zalbevan.AfterEffectsPlugin
             switch (adjustmentName)
             {
                 case AfterEffectsConstants.Adjustment.EffectParameter:
-                    this.CheckEffectParameter(parameter, diff);
+                    this.SendEffectParameter(parameter, diff);
                     break;
 
                 case AfterEffectsConstants.Adjustment.PerspectiveNavigate:
@@ -368,17 +368,17 @@ namespace Zalbevan.AfterEffectsPlugin
                     break;
 
                 case AfterEffectsConstants.Adjustment.PanelParameter:
-                    this.CheckPanelParameter(parameter, diff);
+                    this.SendPanelParameter(parameter, diff);
                     break;
 
                 case AfterEffectsConstants.Adjustment.KnobParameter:
-                    this.CheckKnobParameter(parameter, diff);
+                    this.SendKnobParameter(parameter, diff);
                     break;
 
                 case AfterEffectsConstants.Adjustment.Frame:
                     // Frame stepping uses the inverted dial direction, so a positive diff steps to
                     // the previous frame.
-                    this.CheckPreviousNextFrame(diff * -1);
+                    this.SendPreviousNextFrame(diff * -1);
                     break;
 
                 case AfterEffectsConstants.Adjustment.WorkArea:
@@ -556,7 +556,7 @@ namespace Zalbevan.AfterEffectsPlugin
 
         #region Actions
 
-        private void CheckPanelParameter(String name, Int32 value)
+        private void SendPanelParameter(String name, Int32 value)
         {
             var cmd = this.GetResourceContent(AfterEffectsConstants.Template.PanelParameter);
             if (!String.IsNullOrEmpty(cmd))
@@ -585,7 +585,7 @@ namespace Zalbevan.AfterEffectsPlugin
             this.SendCommandAndDiscardResponse(cmd);
         }
 
-        private void CheckEffectParameter(String name, Int32 value)
+        private void SendEffectParameter(String name, Int32 value)
         {
             var cmd = this.GetResourceContent(AfterEffectsConstants.Template.EffectParameter);
             if (!String.IsNullOrEmpty(cmd))
@@ -596,7 +596,7 @@ namespace Zalbevan.AfterEffectsPlugin
             }
         }
 
-        private void CheckKnobParameter(String name, Int32 value)
+        private void SendKnobParameter(String name, Int32 value)
         {
             var cmd = this.GetResourceContent(AfterEffectsConstants.Template.KnobParameter);
             if (!String.IsNullOrEmpty(cmd))
@@ -728,7 +728,7 @@ namespace Zalbevan.AfterEffectsPlugin
             }
         }
 
-        private void CheckPreviousNextFrame(Int32 value)
+        private void SendPreviousNextFrame(Int32 value)
         {
             var command = this.GetResourceContent(AfterEffectsConstants.Template.Frame);
             if (!String.IsNullOrEmpty(command))
@@ -763,7 +763,7 @@ namespace Zalbevan.AfterEffectsPlugin
 
         #region Actions
 
-        private void CheckMenuCommand(String parameter)
+        private void RunMenuCommand(String parameter)
         {
             Tracer.Trace($"Run Menu command [{parameter}]");
 
@@ -914,7 +914,7 @@ namespace Zalbevan.AfterEffectsPlugin
             return response;
         }
 
-        private void CheckWorkspace(String workspace)
+        private void SetWorkspace(String workspace)
         {
             Tracer.Trace($"Set workspace [{workspace}]");
 
